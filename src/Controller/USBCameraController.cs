@@ -1355,6 +1355,8 @@ namespace Torrimex.Obdatra.Applications.USBCamera
             }
 
             _dialogSetupArea.DialogTitle = LT.Get("Setup");
+            _dialogSetupArea.SetMute(_Settings.Mute);
+            _dialogSetupArea.SetFileType(System.Globalization.CultureInfo.InvariantCulture.TextInfo.ToTitleCase(_Settings.FileType.TrimStart('.')));
         }
 
 		/// <summary>

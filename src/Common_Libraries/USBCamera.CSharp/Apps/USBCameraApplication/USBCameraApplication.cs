@@ -226,7 +226,6 @@ namespace Torrimex.Obdatra.Applications.USBCamera
             ((System.ComponentModel.ISupportInitialize)(this.pnlInfo)).BeginInit();
             this.lblNoVideoSources = new System.Windows.Forms.Label();
             this.pnlPreviewPane = new System.Windows.Forms.Panel();
-            this.pnlPane.SuspendLayout();
             this.SuspendLayout();
             // 
             // pnlPane
@@ -395,9 +394,6 @@ namespace Torrimex.Obdatra.Applications.USBCamera
         private delegate void UpdateInfoBarDelegate(string info);
 	}
 
-
-	public delegate void DeviceAdded();
-	public delegate void DeviceRemoved();
 
 	public interface IUSBDeviceListener
 	{
