@@ -8,6 +8,7 @@ using System.Diagnostics;
 using DShowNET;
 using DirectX.Capture;
 using System.Threading;
+using System.Runtime.Remoting.Messaging;
 using Torrimex.Obdatra.ServerStatusTracking;
 using Torrimex.Obdatra.Common;
 using Torrimex.Obdatra.Common.UI;
@@ -536,6 +537,10 @@ namespace Torrimex.Obdatra.Applications.USBCamera
         [EventHandlerAttribute(typeof(AvailableNodesChangedEventArgs))]
         private void OnAvailableNodesChanged(List<string> availableNodeList, List<string> previousAvailableNodeList)
         {
+            if (_MediaServer != string.Empty)
+            {
+                _MediaServerAvailable = false;
+            }
             foreach (string node in availableNodeList)
             {
                 if (_MediaServer == node)
@@ -1733,10 +1738,10 @@ namespace Torrimex.Obdatra.Applications.USBCamera
         {
             try
             {
-                DelegateCopyFile asynchronousCopy = result.AsyncState as DelegateCopyFile;
+                DelegateCopyFile asynchronousCopy = ((AsyncResult)result).AsyncDelegate as DelegateCopyFile;
                 asynchronousCopy.EndInvoke(result);
 
-                string tempFullFileName = GetFullFileName(_FileName, false);
+                string tempFullFileName = result.AsyncState as string;
                 _VideoLibrary.AddNewVideoToLibrary(Path.GetFileNameWithoutExtension(tempFullFileName), tempFullFileName);
             }
             catch (Exception ex)
@@ -1794,7 +1799,7 @@ namespace Torrimex.Obdatra.Applications.USBCamera
                     if (enoughDisk)
                     {
                         DelegateCopyFile asynchronousCopy = new DelegateCopyFile(File.Move);
-                        asynchronousCopy.BeginInvoke(tempFullFileName, newFullFileName, new AsyncCallback(AddToTheVideoLibrary), asynchronousCopy);
+                        asynchronousCopy.BeginInvoke(tempFullFileName, newFullFileName, new AsyncCallback(AddToTheVideoLibrary), newFullFileName);
                     }
                     else
                     {
@@ -2227,10 +2232,6 @@ namespace Torrimex.Obdatra.Applications.USBCamera
         #region Dispose
         protected override void Dispose(bool disposing)
         {
-            _dialogChooseVideoSource = null;
-            _dialogNameFileToRecord = null;
-            _dialogSetupArea = null;
-
             EventMediatorFacade.Unsubscribe(this);
 
             if (_dialogNameFileToRecord != null)

@@ -350,11 +350,12 @@ namespace USBCamera.Tests
                 window.Send(WinAPI.WM_DEVICECHANGE, 0x0007, lParam);
                 Assert.Equal(1, raised);
                 window.Send(WinAPI.WM_DEVICECHANGE, 0x8000, lParam);
-                window.Send(WinAPI.WM_DEVICECHANGE, 0x0007, IntPtr.Zero);
                 window.Send(0x0000, 0x0007, lParam);
                 Marshal.WriteInt32(lParam, 4, 2);
                 window.Send(WinAPI.WM_DEVICECHANGE, 0x0007, lParam);
                 Assert.Equal(1, raised);
+                window.Send(WinAPI.WM_DEVICECHANGE, 0x0007, IntPtr.Zero);
+                Assert.Equal(2, raised);
                 Marshal.FreeHGlobal(lParam);
             }
         }

@@ -104,6 +104,8 @@ namespace USBCamera.Tests
                 Assert.Equal(ButtonState.Inactive, record.State);
                 EventMediatorFacade.Publish(new MediaServerChangedEventArgs("media2"));
                 Assert.Equal(ButtonState.Active, record.State);
+                EventMediatorFacade.Publish(new AvailableNodesChangedEventArgs(new List<string> { "media1" }, new List<string> { "media2" }));
+                Assert.Equal(ButtonState.Inactive, record.State);
             }
         }
     }

@@ -41,9 +41,12 @@ namespace Torrimex.Obdatra.Applications.USBCamera
 
             int EventType = aMessage.WParam.ToInt32();
 
-            if (EventType == DBT_DEVNODES_CHANGED && aMessage.LParam != IntPtr.Zero)
+            if (EventType == DBT_DEVNODES_CHANGED)
             {
-                BroadcastHeader = (WinAPI.BroadcastHeader)Marshal.PtrToStructure(aMessage.LParam, typeof(WinAPI.BroadcastHeader));
+                if (aMessage.LParam != IntPtr.Zero)
+                {
+                    BroadcastHeader = (WinAPI.BroadcastHeader)Marshal.PtrToStructure(aMessage.LParam, typeof(WinAPI.BroadcastHeader));
+                }
 
                 if (BroadcastHeader.Type == (WinAPI.DeviceType)WinAPI.DeviceType.BroadcastTypeDeviceInterFace && OnUSBDeviceChanged != null)
                 {
