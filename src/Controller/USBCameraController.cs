@@ -55,8 +55,7 @@ namespace Torrimex.Obdatra.Applications.USBCamera
         private string _TempName = "VideoCaptureTEMP";
         USBCameraPaneForm _pane;
         public CaptureResorcesManager _MVS;
-        private EditLibraryController _VideoLibrary
-            ;
+        private EditLibraryController _VideoLibrary;
         private string _VideoLocation    = string.Empty;
         private string _MediaServer        = string.Empty;
         private string _FileName        = string.Empty;
@@ -699,14 +698,14 @@ namespace Torrimex.Obdatra.Applications.USBCamera
                     {
                         SomeDelegate some = () =>
                         {
-                            btn.Text = btn.Text = LT.Get("Stop|Record");
+                            btn.Text = LT.Get("Stop|Record");
                             btn.State = _MediaServerAvailable ? ButtonState.Active : ButtonState.Inactive;
                         };
                         btn.Invoke(some);
                     }
                     else
                     {
-                        btn.Text = btn.Text = LT.Get("Stop|Record");
+                        btn.Text = LT.Get("Stop|Record");
                         btn.State = _MediaServerAvailable ? ButtonState.Active : ButtonState.Inactive;
                     }
                 }
@@ -790,14 +789,14 @@ namespace Torrimex.Obdatra.Applications.USBCamera
                     {
                         SomeDelegate some = () =>
                         {
-                            btn.Text = btn.Text = LT.Get("Stop|Record");
+                            btn.Text = LT.Get("Stop|Record");
                             btn.State = _MediaServerAvailable ? ButtonState.Active : ButtonState.Inactive;
                         };
                         btn.Invoke(some);
                     }
                     else
                     {
-                        btn.Text = btn.Text = LT.Get("Stop|Record");
+                        btn.Text = LT.Get("Stop|Record");
                         btn.State = _MediaServerAvailable ? ButtonState.Active : ButtonState.Inactive;
                     }
                 }
@@ -881,14 +880,14 @@ namespace Torrimex.Obdatra.Applications.USBCamera
                     {
                         SomeDelegate some = () =>
                         {
-                            btn.Text = btn.Text = LT.Get("Record");
+                            btn.Text = LT.Get("Record");
                             btn.State = _MediaServerAvailable ? ButtonState.Active : ButtonState.Inactive;                        
                         };
                         btn.Invoke(some);
                     }
                     else
                     {
-                        btn.Text = btn.Text = LT.Get("Record");
+                        btn.Text = LT.Get("Record");
                         btn.State = _MediaServerAvailable ? ButtonState.Active : ButtonState.Inactive;
                     }
                 }
@@ -972,14 +971,14 @@ namespace Torrimex.Obdatra.Applications.USBCamera
                     {
                         SomeDelegate some = () =>
                         {
-                            btn.Text = btn.Text = LT.Get("Record");
+                            btn.Text = LT.Get("Record");
                             btn.State = _MediaServerAvailable ? ButtonState.Active : ButtonState.Inactive;
                         };
                         btn.Invoke(some);
                     }
                     else
                     {
-                        btn.Text = btn.Text = LT.Get("Record");
+                        btn.Text = LT.Get("Record");
                         btn.State = _MediaServerAvailable ? ButtonState.Active : ButtonState.Inactive;
                     }
                 }
@@ -1789,7 +1788,7 @@ namespace Torrimex.Obdatra.Applications.USBCamera
             if (fi.Exists)
             {
                 string localName = Environment.MachineName;
-                if (localName.Equals(_MediaServer, StringComparison.InvariantCultureIgnoreCase) && notSaved != false)
+                if (localName.Equals(_MediaServer, StringComparison.InvariantCultureIgnoreCase) && notSaved)
                 {
                     _VideoLibrary.AddNewVideoToLibrary(Path.GetFileNameWithoutExtension(newFullFileName), newFullFileName);
                 }

@@ -401,8 +401,7 @@ namespace Torrimex.Obdatra.Applications.USBCamera
                     if (filters == null)
                         return false;
 
-                    int num = (filters.VideoCaptureDevices != null ? filters.VideoCaptureDevices.Count : 0);
-                    return (num > 0);
+                    return filters.VideoCaptureDevices != null && filters.VideoCaptureDevices.Count > 0;
                 }
                 catch
                 {
@@ -421,8 +420,7 @@ namespace Torrimex.Obdatra.Applications.USBCamera
                     if (filters == null)
                         return false;
 
-                    int num = (filters.AudioCaptureDevices != null ? filters.AudioCaptureDevices.Count : 0);
-                    return (num > 0);
+                    return filters.AudioCaptureDevices != null && filters.AudioCaptureDevices.Count > 0;
                 }
                 catch
                 {
@@ -441,8 +439,7 @@ namespace Torrimex.Obdatra.Applications.USBCamera
                     if (filters == null)
                         return false;
 
-                    int num = (filters.VideoCompressors != null ? filters.VideoCompressors.Count : 0);
-                    return (num > 0);
+                    return filters.VideoCompressors != null && filters.VideoCompressors.Count > 0;
                 }
                 catch
                 {
@@ -461,8 +458,7 @@ namespace Torrimex.Obdatra.Applications.USBCamera
                     if (filters == null)
                         return false;
 
-                    int num = (filters.AudioCompressors != null ? filters.AudioCompressors.Count : 0);
-                    return (num > 0);
+                    return filters.AudioCompressors != null && filters.AudioCompressors.Count > 0;
                 }
                 catch
                 {

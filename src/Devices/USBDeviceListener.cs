@@ -69,8 +69,7 @@ namespace Torrimex.Obdatra.Applications.USBCamera
             {
                 bool founddevice = false;
 
-                ManagementBaseObject evtBaseObj;
-                evtBaseObj = (ManagementBaseObject)e.NewEvent.Properties["TargetInstance"].Value;
+                ManagementBaseObject evtBaseObj = (ManagementBaseObject)e.NewEvent.Properties["TargetInstance"].Value;
 
                 string deviceName = evtBaseObj[deviceNameProperty].ToString();
 

@@ -29,7 +29,7 @@ namespace Torrimex.Obdatra.Applications.USBCamera
             USBCameraPaneForm view = new USBCameraPaneForm();
             view.Controller = new USBCameraController(view, this);
 
-            return (PaneBaseControl)view;
+            return view;
         }
     }
 

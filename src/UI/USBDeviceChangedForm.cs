@@ -35,7 +35,7 @@ namespace Torrimex.Obdatra.Applications.USBCamera
         {
             WinAPI.BroadcastHeader BroadcastHeader = new WinAPI.BroadcastHeader();
 
-            BroadcastHeader.Type = (WinAPI.DeviceType)WinAPI.DeviceType.BroadcastTypeDeviceInterFace;
+            BroadcastHeader.Type = WinAPI.DeviceType.BroadcastTypeDeviceInterFace;
             BroadcastHeader.Size = 0;
             BroadcastHeader.Reserved = 0;
 
@@ -48,7 +48,7 @@ namespace Torrimex.Obdatra.Applications.USBCamera
                     BroadcastHeader = (WinAPI.BroadcastHeader)Marshal.PtrToStructure(aMessage.LParam, typeof(WinAPI.BroadcastHeader));
                 }
 
-                if (BroadcastHeader.Type == (WinAPI.DeviceType)WinAPI.DeviceType.BroadcastTypeDeviceInterFace && OnUSBDeviceChanged != null)
+                if (BroadcastHeader.Type == WinAPI.DeviceType.BroadcastTypeDeviceInterFace && OnUSBDeviceChanged != null)
                 {
                     OnUSBDeviceChanged();
                 }
