@@ -2179,8 +2179,8 @@ namespace Torrimex.Obdatra.Applications.USBCamera
             }
             DsEvCode code;
             int p1, p2, hr = 0;
-            bool OtherNotification = false;
-            bool DisplayChangedNotification = false;
+            bool ErrorAbortNotification = false;
+            bool DeviceLostNotification = false;
 
             do
             {
@@ -2201,20 +2201,20 @@ namespace Torrimex.Obdatra.Applications.USBCamera
                             OnResize();
                             break;
                         case DsEvCode.ErrorAbort:
-                            OtherNotification = true;
+                            ErrorAbortNotification = true;
                             break;
                         case DsEvCode.DeviceLost:
-                            DisplayChangedNotification = true;
+                            DeviceLostNotification = true;
                             break;
                     }
                 }
             } while (hr >= 0);
 
-            if (DisplayChangedNotification)
+            if (DeviceLostNotification)
             {
                 DoDeviceLost();
             }
-            else if (OtherNotification)
+            else if (ErrorAbortNotification)
             {
                 DoCaptureError();
             }
