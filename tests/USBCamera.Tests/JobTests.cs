@@ -16,7 +16,7 @@ using Capture = DirectX.Capture.Capture;
 namespace USBCamera.Tests
 {
     /// <summary>
-    /// One test a job (shared/JOBS.md), through the application as the host joins it.
+    /// One test a job that the application does, through the application as the host joins it.
     /// </summary>
     public class JobTests
     {
@@ -41,7 +41,7 @@ namespace USBCamera.Tests
         }
 
         [Fact]
-        public void J1_StartPreviewsTheFirstCameraWithTheMenuReady()
+        public void StartPreviewsTheFirstCameraWithTheMenuReady()
         {
             using (Harness h = new Harness().Start())
             {
@@ -63,7 +63,7 @@ namespace USBCamera.Tests
         }
 
         [Fact]
-        public void J1_WithoutACameraOnlySelectSourceIsActive()
+        public void WithoutACameraOnlySelectSourceIsActive()
         {
             using (Harness h = new Harness("").Start())
             {
@@ -78,7 +78,7 @@ namespace USBCamera.Tests
         }
 
         [Fact]
-        public void J2_StopAndStartPreview()
+        public void StopAndStartPreview()
         {
             using (Harness h = new Harness().Start())
             {
@@ -95,7 +95,7 @@ namespace USBCamera.Tests
         }
 
         [Fact]
-        public void J3_RecordWritesTheFileAndStopAsksForAName()
+        public void RecordWritesTheFileAndStopAsksForAName()
         {
             using (Harness h = new Harness().Start())
             {
@@ -115,7 +115,7 @@ namespace USBCamera.Tests
         }
 
         [Fact]
-        public void J4_NamingMovesTheRecordingIntoTheLibrary()
+        public void NamingMovesTheRecordingIntoTheLibrary()
         {
             using (Harness h = new Harness().Start())
             {
@@ -135,7 +135,7 @@ namespace USBCamera.Tests
         }
 
         [Fact]
-        public void J5_LowDiskWhileRecordingRaisesTheAlarmAndStops()
+        public void LowDiskWhileRecordingRaisesTheAlarmAndStops()
         {
             using (Harness h = new Harness().Start())
             {
@@ -147,7 +147,7 @@ namespace USBCamera.Tests
         }
 
         [Fact]
-        public void J6_FullScreenAndBack()
+        public void FullScreenAndBack()
         {
             using (Harness h = new Harness().Start())
             {
@@ -167,7 +167,7 @@ namespace USBCamera.Tests
         }
 
         [Fact]
-        public void J7_ChooseTheVideoSource()
+        public void ChooseTheVideoSource()
         {
             using (Harness h = new Harness().Start())
             {
@@ -197,7 +197,7 @@ namespace USBCamera.Tests
         }
 
         [Fact]
-        public void J8_SetupInputs()
+        public void SetupInputs()
         {
             using (Harness h = new Harness().Start())
             {
@@ -231,7 +231,7 @@ namespace USBCamera.Tests
         }
 
         [Fact]
-        public void J9_SettingsAreKeptBetweenRuns()
+        public void SettingsAreKeptBetweenRuns()
         {
             using (Harness h = new Harness().Start())
             {
@@ -253,7 +253,7 @@ namespace USBCamera.Tests
         }
 
         [Fact]
-        public void J10_UnplugAndPlugTheCamera()
+        public void UnplugAndPlugTheCamera()
         {
             using (Harness h = new Harness("video|" + Harness.Camera1 + "|Camera One|Composite\n").Start())
             {
@@ -271,7 +271,7 @@ namespace USBCamera.Tests
         }
 
         [Fact]
-        public void J12_GraphNotificationsRaiseAlarms()
+        public void GraphNotificationsRaiseAlarms()
         {
             using (Harness h = new Harness().Start())
             {
@@ -286,7 +286,7 @@ namespace USBCamera.Tests
         }
 
         [Fact]
-        public void J13_PaneCallsFromTheHost()
+        public void PaneCallsFromTheHost()
         {
             using (Harness h = new Harness().Start())
             {
@@ -310,7 +310,7 @@ namespace USBCamera.Tests
         }
 
         [Fact]
-        public void J14_TestValuesFormListsTheSettings()
+        public void TestValuesFormListsTheSettings()
         {
             using (Harness h = new Harness().Start())
             {
@@ -335,7 +335,7 @@ namespace USBCamera.Tests
         }
 
         [Fact]
-        public void J15_DeviceChangeWindowRaisesOnlyForDeviceInterfaceChanges()
+        public void DeviceChangeWindowRaisesOnlyForDeviceInterfaceChanges()
         {
             using (DeviceChangedWindow window = new DeviceChangedWindow())
             {
@@ -361,7 +361,7 @@ namespace USBCamera.Tests
         }
 
         [Fact]
-        public void J16_CaptureResourcesListAndChooseDevices()
+        public void CaptureResourcesListAndChooseDevices()
         {
             using (Harness h = new Harness())
             using (CaptureResorcesManager resources = new CaptureResorcesManager())

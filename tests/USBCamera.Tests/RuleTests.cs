@@ -87,7 +87,7 @@ namespace USBCamera.Tests
         }
 
         [Fact]
-        public void J11_RecordButtonFollowsEachLibraryEvent()
+        public void RecordButtonFollowsEachLibraryEvent()
         {
             using (Harness h = new Harness())
             {
